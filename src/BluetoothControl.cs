@@ -94,6 +94,7 @@ public class BluetoothControl
         }
         catch
         {
+            connectionAttempts++;
             if (connectionAttempts >= 5)
             {
                 AlertDialog.Builder builder = new AlertDialog.Builder(MainActivity.Instance);
@@ -105,7 +106,6 @@ public class BluetoothControl
             else
             {
                 if (sock.IsConnected) sock.Close();
-                connectionAttempts++;
                 loading.Text += "\nNepodařilo se připojit k zařízení. Navazuji nové spojení...";
                 return;
             }
@@ -300,8 +300,7 @@ public class BluetoothControl
     }
 
     /// <summary>
-    /// Send index to Msg index; unknown indexes give 0. Not the full inverse of MsgLetterTranslate:
-    /// Msg 20 is never produced.
+    /// Send index to Msg index, the inverse of MsgLetterTranslate; unknown indexes give 0.
     /// </summary>
     public byte ConvToMsg(byte ltr)
     {
@@ -314,6 +313,7 @@ public class BluetoothControl
         if (ltr == 14) i = 9;
         if (ltr == 10) i = 18;
         if (ltr == 11) i = 19;
+        if (ltr == 19) i = 20;
         if (ltr == 8) i = 16;
         if (ltr == 13) i = 25;
         if (ltr == 9) i = 17;

@@ -339,8 +339,9 @@ namespace VelriTia
                 }
                 if (layout != 0)
                 {
-                    // exc is 0 when the exchange with the device went fine. A value from 1 to 13
-                    // counts as a fault, and a value of 14 or more resets the counter.
+                    // exc is 0 until a new telegram comes, then the seconds since the one before.
+                    // A gap under 14 s is a normal exchange and resets the counter; 14 s or more
+                    // counts as a fault.
                     exc = bsc.Timer(ref control);
 
                     // Integer division: any time of 720 or more (720 / 20 = 36) sends the app back
@@ -356,11 +357,11 @@ namespace VelriTia
                     }
                     if ((exc < 14))
                     {
-                        Count += 1;
+                        Count = 0;
                     }
                     else
                     {
-                        Count = 0;
+                        Count += 1;
                     }
                     // Five faulty exchanges in a row end the app.
                     if (Count >= 5)

@@ -36,9 +36,6 @@ static class Phone
         return screen;
     }
 
-    /// <summary>Runs the UI thread for the given time.</summary>
-    public static void Run(double seconds)
-    {
-        Looper.MainLooper.Loop(() => false, TimeSpan.FromSeconds(seconds));
-    }
+    /// <summary>Runs the UI thread until done holds, or for the given time; false when it did not.</summary>
+    public static bool Until(Func<bool> done, double seconds) => Looper.MainLooper.Loop(done, TimeSpan.FromSeconds(seconds));
 }

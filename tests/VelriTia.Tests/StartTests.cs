@@ -26,7 +26,7 @@ public class StartTests
     {
         var app = Phone.Start(location: false);
         Assert.Contains("dialog \"Aplikace vyžaduje právo na používání lokace.\"", app.Show());
-        Phone.Run(0.5);
+        Phone.Until(() => false, 0.5);
         Assert.Null(app.control);
         Assert.DoesNotContain("Vyhledávám", app.Show());
     }
