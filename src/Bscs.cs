@@ -1091,22 +1091,21 @@ class FReader
                 {
                     byte cnt;
                     byte ret = 0;
-                    // Walks the characters from last to first while still multiplying by 16 at
-                    // each step, so the digit order comes out reversed: "1a" gives 10*16 + 1 =
-                    // 161, not 26. Only lowercase a-f count as digits; any other character is
-                    // skipped, but the value is still shifted for it.
+                    // Walks the characters from first to last, multiplying by 16 at each step:
+                    // "1a" gives 1*16 + 10 = 26. Only lowercase a-f count as digits; any other
+                    // character is skipped, but the value is still shifted for it.
                     for (cnt = 1; word.Length - cnt >= 0; cnt++)
                     {
                         ret *= 16;
-                        if ((byte)(word.ToCharArray()[word.Length - cnt] - 48) < 10
-                            && (byte)(word.ToCharArray()[word.Length - cnt] - 48) >= 0)
+                        if ((byte)(word.ToCharArray()[cnt - 1] - 48) < 10
+                            && (byte)(word.ToCharArray()[cnt - 1] - 48) >= 0)
                         {
-                            ret += (byte)(word.ToCharArray()[word.Length - cnt] - 48);
+                            ret += (byte)(word.ToCharArray()[cnt - 1] - 48);
                         }
-                        else if ((byte)(word.ToCharArray()[word.Length - cnt] - 97) < 6
-                            && (byte)(word.ToCharArray()[word.Length - cnt] - 97) >= 0)
+                        else if ((byte)(word.ToCharArray()[cnt - 1] - 97) < 6
+                            && (byte)(word.ToCharArray()[cnt - 1] - 97) >= 0)
                         {
-                            ret += (byte)(10 + (word.ToCharArray()[word.Length - cnt] - 97));
+                            ret += (byte)(10 + (word.ToCharArray()[cnt - 1] - 97));
                         }
                     }
                     return ret;

@@ -130,7 +130,7 @@ namespace VelriTia
             Bridge.User = Assets.Open("User.txt");
             Bridge.Serv = Assets.Open("Serv.txt");
             Bridge.Info = Assets.Open("Info.txt");
-            Bridge.User = Assets.Open("Image.txt");
+            Bridge.Image = Assets.Open("Image.txt");
             // DoubleClick counts ticks since the last tap. Ten means no tap is pending, so the
             // first tap cannot count as a double click.
             Bridge.DoubleClick = 10;

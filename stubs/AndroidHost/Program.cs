@@ -51,11 +51,11 @@ static class Program
             while ((line = Console.ReadLine()) != null)
             {
                 string command = line.Trim();
-                looper.Post(() =>
-                {
-                    string refused = Run(activity, command);
-                    Console.Write("> " + command + "\n" + (refused == null ? "" : refused + "\n") + activity.Show());
-                });
+                string refused = null;
+                looper.Post(() => refused = Run(activity, command));
+                // The app takes a command up on its next 50 ms tick: the screen is printed after it.
+                Thread.Sleep(150);
+                looper.Post(() => Console.Write("> " + command + "\n" + (refused == null ? "" : refused + "\n") + activity.Show()));
             }
             looper.Post(() => ended = true);
         }) { IsBackground = true }.Start();
