@@ -515,15 +515,16 @@ namespace VelriTia
                         {
                             Par = Convert.ToInt16(Pars.save_value[i]);
                         }
-                        // The shown text is clamped to the allowed range, but the value sent below
-                        // is computed from Par as it was typed.
+                        // The shown text and the value sent below are clamped to the allowed range.
                         if (Par < Pars.set.SPARS[i].MIN)
                         {
                             Pars.Par[i].Text = Pars.set.SPARS[i].MIN.ToString();
+                            Par = Pars.set.SPARS[i].MIN;
                         }
                         if(Par > Pars.set.SPARS[i].MAX)
                         {
                             Pars.Par[i].Text = Pars.set.SPARS[i].MAX.ToString();
+                            Par = Pars.set.SPARS[i].MAX;
                         }
                         // Converts to the device unit as Par × divide / times + sub − add. The
                         // division is integer, and the byte cast keeps the low 8 bits. For

@@ -117,4 +117,21 @@ public class TelegramTests : IDisposable
         Assert.Equal(0, reply[6]);
         Assert.Equal(9, reply[19]);
     }
+
+    [Fact]
+    public void AServiceWriteEndsOnlyWhenTheUnitReportsItsOwnBit()
+    {
+        Bridge.Serv_pars[2] = true;
+        Bridge.Ind_Serv[2] = 10;
+        Bridge.Letter[10] = 20;
+        Bridge.Letter[6] = 1;
+
+        byte[] reply = Exchange(Telegram((18, 5), (22, 8)));
+        Assert.Equal(new byte[] { 1, 20 }, new[] { reply[6], reply[10] });
+        Assert.Equal(1, Bridge.Letter[6]);
+
+        reply = Exchange(Telegram((18, 20), (22, 8 + 32)));
+        Assert.Equal(new byte[] { 1, 20 }, new[] { reply[6], reply[10] });
+        Assert.Equal(0, Bridge.Letter[6]);
+    }
 }
