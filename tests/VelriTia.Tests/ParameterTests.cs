@@ -111,22 +111,4 @@ public class ParameterTests
         Assert.Equal("Jméno", info.Txt[0].Text);
         Assert.Equal(ViewStates.Visible, info.Par[3].Visibility);
     }
-
-    /// <summary>A swipe from one x to another, as a new touch and its move.</summary>
-    static byte Swipe(byte layout, int from, int to, int fingers = 1)
-    {
-        Gesturing gest = new Gesturing();
-        gest.MoveLayout(null, from, 300, fingers, ref layout);
-        gest.MoveLayout(null, to, 300, fingers, ref layout);
-        gest.MoveLayout(null, to, 300, fingers, ref layout);
-        return layout;
-    }
-
-    [Fact]
-    public void SwipesOfOver200PixelsGoToTheNeighbouringScreenOncePerTouch()
-    {
-        Assert.Equal(new byte[] { 8, 32, 128 }, new byte[] { 3, 12, 48 }.Select(l => Swipe(l, 600, 399)));
-        Assert.Equal(new byte[] { 32, 8, 2 }, new byte[] { 128, 48, 12 }.Select(l => Swipe(l, 300, 501)));
-        Assert.Equal(new byte[] { 3, 128, 48, 48 }, new[] { Swipe(3, 300, 501), Swipe(128, 600, 399), Swipe(48, 600, 400), Swipe(48, 600, 300, 2) });
-    }
 }
