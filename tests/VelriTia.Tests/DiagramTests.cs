@@ -11,8 +11,7 @@ public class DiagramTests
     public void TheDiagramScreenShowsTheStateSwitchesTheDiagramAndZoomsAndPans()
     {
         using var unit = new Unit((28, 1), (29, 5));
-        var app = Phone.Start(inRange: unit.Device);
-        app.WaitFor("[Main]", 15);
+        var app = Phone.Connect(unit);
         Assert.Null(app.Tap("Image"));
         string screen = app.WaitFor("[image]", 1);
         Assert.Contains("imageView1 ImageView Elektrické 1000x600 shows 0,0-1000,600\n  state TextView \"1\"\n  votes TextView \"1010\"\n"
@@ -42,8 +41,7 @@ public class DiagramTests
     public void TheVotesAreShownAsFourBinaryDigitsBitZeroFirst()
     {
         using var unit = new Unit((28, 1), (29, 5));
-        var app = Phone.Start(inRange: unit.Device);
-        app.WaitFor("[Main]", 15);
+        var app = Phone.Connect(unit);
         Assert.Null(app.Tap("Image"));
         app.WaitFor("votes TextView \"1010\"", 1);
         foreach ((byte votes, string text) in new[] { ((byte)0, "0000"), ((byte)1, "1000"), ((byte)6, "0110"), ((byte)15, "1111") })

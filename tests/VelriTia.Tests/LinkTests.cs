@@ -25,8 +25,7 @@ public class LinkTests
     public void NormalExchangesDoNotCountAsFaultsSoTheAppKeepsRunning()
     {
         using var unit = new Unit((28, 1), (29, 5));
-        var app = Phone.Start(inRange: unit.Device);
-        app.WaitFor("[Main]", 15);
+        var app = Phone.Connect(unit);
         Assert.True(Phone.Until(() => unit.Replies.Length >= 7 || Phone.Killed, 60));
         Assert.False(Phone.Killed);
         app.WaitFor("Time TextView \"2\"", 5);
@@ -36,8 +35,7 @@ public class LinkTests
     public void WithoutTelegramsTheConnectionScreenReturnsAndTheFifthFailedConnectShowsTheDialog()
     {
         var unit = new Unit((28, 1), (29, 5));
-        var app = Phone.Start(inRange: unit.Device);
-        app.WaitFor("[Main]", 15);
+        var app = Phone.Connect(unit);
         unit.Dispose();
 
         app.WaitFor("Time TextView \"16\" text white", 30);

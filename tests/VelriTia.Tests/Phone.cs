@@ -27,6 +27,14 @@ static class Phone
         return app;
     }
 
+    /// <summary>Starts the app with the unit in range and waits for the Info screen.</summary>
+    public static MainActivity Connect(Unit unit)
+    {
+        MainActivity app = Start(inRange: unit.Device);
+        app.WaitFor("[Main]", 15);
+        return app;
+    }
+
     /// <summary>Runs the UI thread until the screen holds text; fails after the limit.</summary>
     public static string WaitFor(this MainActivity app, string text, int seconds = 30)
     {

@@ -7,8 +7,8 @@ public class ScreenTests
     {
         using var unit = new Unit((28, 1), (29, 5), (4, 250), (5, 90), (6, 120), (7, 40), (8, 150), (10, 0), (11, 30),
             (24, 220), (30, 32));
-        var app = Phone.Start(inRange: unit.Device);
-        string screen = app.WaitFor("[Main]", 15);
+        var app = Phone.Connect(unit);
+        string screen = app.Show();
 
         Assert.Contains("TXT1 TextView \"Venkovní teplota\"\n  X4_F1 TextView \"-6\" text blue\n", screen);
         Assert.Contains("X3_F1 TextView \"Přehřátí\" background red\n", screen);
@@ -33,8 +33,7 @@ public class ScreenTests
     public void TheTabsAndLongSwipesOpenTheScreens()
     {
         using var unit = new Unit((28, 1), (29, 5));
-        var app = Phone.Start(inRange: unit.Device);
-        app.WaitFor("[Main]", 15);
+        var app = Phone.Connect(unit);
 
         Assert.Null(app.Tap("User"));
         app.WaitFor("[User]", 1);

@@ -9,8 +9,7 @@ public class WriteTests
 
     static MainActivity Open(Unit unit, string tab, string layout)
     {
-        var app = Phone.Start(inRange: unit.Device);
-        app.WaitFor("[Main]", 15);
+        var app = Phone.Connect(unit);
         Assert.Null(app.Tap(tab));
         app.WaitFor(layout, 1);
         Assert.Null(app.Tap("button4"));
