@@ -41,6 +41,7 @@ namespace Android.App
         static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
         readonly Looper looper = Looper.MainLooper;
         readonly ViewGroup content;
+        AssetManager assets;
         Resources resources;
         int layoutId;
         internal AlertDialog Dialog;
@@ -52,7 +53,7 @@ namespace Android.App
         }
 
         internal IBinder Token { get; } = new WindowToken();
-        public override AssetManager Assets => new AssetManager(System.IO.Path.GetDirectoryName(GetType().Assembly.Location));
+        public override AssetManager Assets => assets ??= new AssetManager(System.IO.Path.GetDirectoryName(GetType().Assembly.Location));
         public override Resources Resources => resources ??= new Resources(GetType().Assembly);
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
@@ -166,10 +167,7 @@ namespace Android.App
             {
                 return "No view " + idName + " on the screen.";
             }
-            if (view.Focusable)
-            {
-                Focused = view;
-            }
+            view.RequestFocusFromTouch();
             view.PerformClick();
             return null;
         }

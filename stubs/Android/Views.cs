@@ -146,9 +146,7 @@ namespace Android.Widget
     {
         public LinearLayout(Context context) : base(context) { }
 
-        public GravityFlags VerticalGravity { get; private set; }
-
-        public void SetVerticalGravity(GravityFlags verticalGravity) { VerticalGravity = verticalGravity; }
+        public void SetVerticalGravity(GravityFlags verticalGravity) { }
     }
 
     public class TextView : View
@@ -160,11 +158,10 @@ namespace Android.Widget
         public string Text { get; set; } = "";
         public GravityFlags Gravity { get; set; }
         public InputTypes InputType { get; set; }
-        public bool CursorVisible { get; private set; }
 
         public void SetTextColor(Color color) { textColor = color; }
 
-        public void SetCursorVisible(bool visible) { CursorVisible = visible; }
+        public void SetCursorVisible(bool visible) { }
 
         internal override void Describe(StringBuilder line)
         {

@@ -20,10 +20,10 @@ static class Program
         BluetoothAdapter adapter = BluetoothAdapter.DefaultAdapter;
         for (int i = 0; i < args.Length; i++)
         {
-            int eq = i + 1 < args.Length ? args[i + 1].IndexOf('=') : -1;
-            if (args[i] == "--device" && eq > 0)
+            if (args[i] == "--device" && i + 1 < args.Length && args[i + 1].IndexOf('=') > 0)
             {
-                adapter.InRange.Add(new BluetoothDevice(args[i + 1].Substring(0, eq), args[++i].Substring(eq + 1)));
+                string[] device = args[++i].Split('=', 2);
+                adapter.InRange.Add(new BluetoothDevice(device[0], device[1]));
             }
             else if (args[i] == "--bluetooth-off")
             {
