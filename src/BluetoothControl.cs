@@ -172,10 +172,11 @@ public class BluetoothControl
         if (Bridge.Msg[30] / 16 % 2 == 1) Bridge.Msg[30] -= 16; else Bridge.Msg[30] += 16;
         time = 0;
         Count = 0;
-        // These counters run only once they have been started from zero elsewhere.
-        if (Bridge.TLGM_serv > 0)
+        // These counters run only once they have been started from zero elsewhere, and stop at 3,
+        // the last status, which the screens clear when next shown.
+        if (Bridge.TLGM_serv > 0 && Bridge.TLGM_serv < 3)
             Bridge.TLGM_serv++;
-        if (Bridge.TLGM_user > 0)
+        if (Bridge.TLGM_user > 0 && Bridge.TLGM_user < 3)
             Bridge.TLGM_user++;
         if (!Bridge.once)
         {

@@ -75,6 +75,33 @@ public class WriteTests
     }
 
     [Fact]
+    public void AfterAWriteAndThreeTelegramsOnAnotherScreenTheUserScreenFollowsTheUnitAndWritesAgain()
+    {
+        using var unit = new Unit(UserCells);
+        var app = Open(unit, "User", "[User]");
+        Type(app, "MixedSignal", "25");
+        TouchAside(app);
+        Assert.Null(app.Tap("button1"));
+        Assert.Null(app.Tap("Info"));
+        app.WaitFor("[Main]", 1);
+        Assert.True(Phone.Until(() => unit.Regulator[22] == 8, 15));
+        Assert.True(Phone.Until(() => unit.Replies[^1][6] == 0, 15));
+        unit.Regulator[15] = 40;
+        int replies = unit.Replies.Length;
+        Assert.True(Phone.Until(() => unit.Replies.Length >= replies + 3, 30));
+
+        Assert.Null(app.Tap("User"));
+        app.WaitFor("InvertStandard EditText \"40\"", 15);
+        Assert.Contains("prompt TextView \" \"", app.Show());
+        Assert.Null(app.Tap("button4"));
+        app.WaitFor("SendLayout", 1);
+        Type(app, "MixedStandard", "60");
+        TouchAside(app);
+        Assert.Null(app.Tap("button1"));
+        Assert.True(Phone.Until(() => unit.Regulator[13] == 60, 15));
+    }
+
+    [Fact]
     public void TheServiceScreenWritesTheTypedValueAndIgnoresASecondSendWhilePending()
     {
         using var unit = new Unit(ServiceCells);
