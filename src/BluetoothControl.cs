@@ -97,6 +97,7 @@ public class BluetoothControl
             connectionAttempts++;
             if (connectionAttempts >= 5)
             {
+                sock.Close();
                 AlertDialog.Builder builder = new AlertDialog.Builder(MainActivity.Instance);
                 builder.SetMessage("Nepodařilo se navázat připojení.");
                 builder.SetPositiveButton("Ok", MainActivity.Instance.OkAction);
@@ -105,7 +106,7 @@ public class BluetoothControl
             }
             else
             {
-                if (sock.IsConnected) sock.Close();
+                sock.Close();
                 loading.Text += "\nNepodařilo se připojit k zařízení. Navazuji nové spojení...";
                 return;
             }
@@ -155,12 +156,23 @@ public class BluetoothControl
 
         msg = Enumerable.Repeat<byte>(0, 32).ToArray();
 
-        sock.InputStream.BeginRead(msg, 0, 32, callback, null);
+        // The buffer goes with the read, as a later Listen replaces the field.
+        sock.InputStream.BeginRead(msg, 0, 32, callback, msg);
     }
 
     private void Receive(IAsyncResult result)
     {
         byte chck_sm = 0;
+        byte[] msg = (byte[])result.AsyncState;
+        // A read that fails or brings fewer than 32 bytes is dropped.
+        try
+        {
+            if (sock.InputStream.EndRead(result) < 32) return;
+        }
+        catch
+        {
+            return;
+        }
         // Only telegrams with this 4-byte header and a checksum byte equal to minus the sum of
         // bytes 0..30 (mod 256) are accepted.
         if (!(msg[0] == 238 && msg[1] == 85 && msg[2] == 59 && msg[3] == 50)) return;

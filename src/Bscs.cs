@@ -412,7 +412,8 @@ public class SPARS
         MIN = 0;
         MAX = 0;
         minus = 32;
-        // Loops to 10, which equals MaxConds. type and Name are not reset here.
+        type = 0;
+        // Loops to 10, which equals MaxConds. Name is not reset here.
         for (int i = 0; i < 10; i++)
         {
             cond[i].Nullify();
@@ -1297,11 +1298,11 @@ class FReader
         {
             return 37;
         }
-        if (word == "P_Re3")
+        if (word == "P_Re2")
         {
             return 38;
         }
-        if (word == "P_Re2")
+        if (word == "P_Re3")
         {
             return 39;
         }

@@ -100,10 +100,10 @@ public class Gesturing
 			iv.GetLocationOnScreen(ivCoord);
 			xS = (int)((p1[0] + p2[0]) / 2f);
 			yS = (int)((p1[1] + p2[1]) / 2f);
-			// A pinch whose midpoint lies outside the image sets nope, which blocks ModifyImage
+			// A pinch whose midpoint lies outside the view sets nope, which blocks ModifyImage
 			// until the next Init.
-			if (xS < ivCoord[0] || xS > ivCoord[0] + Source.Width ||
-				yS < ivCoord[1] || yS > ivCoord[1] + Source.Height)
+			if (xS < ivCoord[0] || xS > ivCoord[0] + iv.Width ||
+				yS < ivCoord[1] || yS > ivCoord[1] + iv.Height)
 			{
 				nope = true;
 				return;

@@ -174,8 +174,8 @@ namespace VelriTia
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
         /// <summary>
-        /// Returns true only when the permission is granted. A status that was already Denied is
-        /// not asked again. Any other status asks the user once.
+        /// Returns true only when the permission is granted. Any other status asks the user once;
+        /// Android reports a permission that was never asked for as Denied.
         /// </summary>
         public static async Task<bool> GetPermission<TPermission>() where TPermission : Permissions.BasePermission, new()
         {
@@ -183,9 +183,6 @@ namespace VelriTia
 
             if (result1 == PermissionStatus.Granted)
                 return true;
-
-            if (result1 == PermissionStatus.Denied)
-                return false;
 
             var result2 = await Permissions.RequestAsync<TPermission>();
 
@@ -196,7 +193,9 @@ namespace VelriTia
         }
         public override bool OnTouchEvent(MotionEvent e)
         {
-            GesturingTouches(e);
+            // Nothing is built when the location permission was refused.
+            if (gest != null)
+                GesturingTouches(e);
             // Returning false leaves the event unconsumed, so views still get their own touch
             // handling.
             return false;
@@ -285,9 +284,10 @@ namespace VelriTia
                 // For each screen, the request bit chooses the screen. If the built bit is also
                 // set, the screen is refreshed from the latest data; otherwise it is built first.
                 // The asset stream is reopened on every tick so that the readers start from the
-                // beginning.
+                // beginning; the one of the previous tick is disposed first.
                 if (BluetoothControl.Flag(layout, 1))
                 {
+                    Bridge.User.Dispose();
                     Bridge.User = Assets.Open("User.txt");
                     if (BluetoothControl.Flag(layout, 0))
                     {
@@ -300,6 +300,7 @@ namespace VelriTia
                 }
                 if (BluetoothControl.Flag(layout, 3))
                 {
+                    Bridge.Serv.Dispose();
                     Bridge.Serv = Assets.Open("Serv.txt");
 
                     if (BluetoothControl.Flag(layout, 2))
@@ -313,6 +314,7 @@ namespace VelriTia
                 }
                 if (BluetoothControl.Flag(layout, 5))
                 {
+                    Bridge.Info.Dispose();
                     Bridge.Info = Assets.Open("Info.txt");
 
                     if (BluetoothControl.Flag(layout, 4))
@@ -326,6 +328,7 @@ namespace VelriTia
                 }
                 if (BluetoothControl.Flag(layout, 7))
                 {
+                    Bridge.Image.Dispose();
                     Bridge.Image = Assets.Open("Image.txt");
 
                     if (BluetoothControl.Flag(layout, 6))
@@ -456,7 +459,7 @@ namespace VelriTia
                 }
                 else
                 {
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < 6; i++)
                     {
                         if (Pars.set.which[i])
                         {
@@ -489,7 +492,7 @@ namespace VelriTia
                 {
                     return;
                 }
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < 6; i++)
                 {
                     Pars.Par[i].Focusable = false;
                 }
@@ -601,7 +604,7 @@ namespace VelriTia
                 }
                 else
                 {
-                    for (int i = 0; i < 4; i++)
+                    for (int i = 0; i < 6; i++)
                     {
                         Serv.Par[i].Focusable = false;
                     }
@@ -629,7 +632,7 @@ namespace VelriTia
                 {
                     return;
                 }
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < 6; i++)
                 {
                     Serv.Par[i].Focusable = false;
                 }

@@ -1,5 +1,6 @@
 // Stand-in of Xamarin.Essentials (the served package throws on net10.0): platform hooks and a
-// location permission that is granted unless the phone stand-in refuses it.
+// location permission that, as on Android, is Denied until the user grants it on request; the
+// user grants it unless the phone stand-in refuses it.
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
@@ -21,14 +22,21 @@ namespace Xamarin.Essentials
         /// <summary>True when the user refuses every permission (set by the phone stand-in).</summary>
         public static bool Refused { get; set; }
 
+        /// <summary>True once the user has granted the permission; false on a first run.</summary>
+        public static bool Granted { get; set; }
+
         public abstract class BasePermission { }
 
         public class LocationWhenInUse : BasePermission { }
 
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() => Answer();
 
-        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() => Answer();
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
+        {
+            Granted = !Refused;
+            return Answer();
+        }
 
-        static Task<PermissionStatus> Answer() => Task.FromResult(Refused ? PermissionStatus.Denied : PermissionStatus.Granted);
+        static Task<PermissionStatus> Answer() => Task.FromResult(Granted ? PermissionStatus.Granted : PermissionStatus.Denied);
     }
 }

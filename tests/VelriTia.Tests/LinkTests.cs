@@ -19,6 +19,10 @@ public class LinkTests
         Assert.Equal(7, reply[19]);
         Assert.Equal(0, reply.Sum(b => b) % 256);
         Assert.DoesNotContain(unit.Lines, l => l.StartsWith("reply refused"));
+
+        Assert.True(Phone.Until(() => unit.Replies.Length >= 3, 20));
+        string exchanges = string.Join(" ", unit.Lines.Select(l => l.Split(' ')[0]));
+        Assert.DoesNotContain("telegram telegram", exchanges);
     }
 
     [Fact]

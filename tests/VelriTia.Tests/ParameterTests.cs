@@ -62,10 +62,18 @@ public class ParameterTests
             + "par 3\nbyte: PRIZN 3\nend\n"
             + "par 4\nbyte: PRIZN3 Re1\nend\n"
             + "par 5\nbyte: P_LETO\nend\n"
-            + "par 6\nbyte: TVP\nend\n",
-            (4, 101), (5, 240), (6, 50), (7, 80), (22, 8), (30, 32 + 2));
+            + "par 6\nbyte: TVP\nend\n"
+            + "par 7\nbyte: P_Re2\nend\n"
+            + "par 8\nbyte: PRIZN3 Re2\nend\n"
+            + "par 9\nbyte: TVP\nif == P_Re3 0 D 1 text: Re3 />\nend\n",
+            (4, 101), (5, 240), (6, 50), (7, 80), (22, 8), (30, 64 + 32 + 2));
 
-        Assert.Equal(new[] { "156", "-16", "-30", "1", "1", "1", "80" }, Values(info, 7));
+        Assert.Equal(new[] { "156", "-16", "-30", "1", "1", "1", "80", "1", "1", "Re3" }, Values(info, 10));
+
+        Bridge.Msg[28] = 2;
+        info.ChangeState(new MemoryStream(Encoding.UTF8.GetBytes("5 2\npar 1\nbyte: TKS\nend\n" + Dashes + "\n")));
+        info.ChangePars();
+        Assert.Equal("240", info.Par[1].Text);
 
         info = Show("par 0\nbyte: PRIZN P_PC\nend\npar 1\nbyte: PRIZN3 Re1\nend\n", (22, 0xff - 8), (30, 0xff - 32));
         Assert.Equal(new[] { "0", "0" }, Values(info, 2));

@@ -19,6 +19,7 @@ static class Phone
         BluetoothAdapter.DefaultAdapter = new BluetoothAdapter { CanEnable = bluetooth };
         BluetoothAdapter.DefaultAdapter.InRange.AddRange(inRange);
         Permissions.Refused = !location;
+        Permissions.Granted = false;
         Killed = false;
         Android.OS.Process.Kill = pid => Killed = true;
         Bridge.dvc = null;

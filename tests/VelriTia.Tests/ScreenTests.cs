@@ -9,6 +9,10 @@ public class ScreenTests
             (24, 220), (30, 32));
         var app = Phone.Connect(unit);
         string screen = app.Show();
+        Phone.Until(() => false, 0.2);
+        var opened = Bridge.Info;
+        Assert.True(Phone.Until(() => Bridge.Info != opened, 1));
+        Assert.False(opened.CanRead);
 
         Assert.Contains("TXT1 TextView \"Venkovní teplota\"\n  X4_F1 TextView \"-6\" text blue\n", screen);
         Assert.Contains("X3_F1 TextView \"Přehřátí\" background red\n", screen);

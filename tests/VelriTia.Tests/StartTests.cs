@@ -29,5 +29,6 @@ public class StartTests
         Phone.Until(() => false, 0.5);
         Assert.Null(app.control);
         Assert.DoesNotContain("Vyhledávám", app.Show());
+        app.OnTouchEvent(new Android.Views.MotionEvent(new[] { 5f }, new[] { 5f }, 0));
     }
 }

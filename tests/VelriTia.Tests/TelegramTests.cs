@@ -71,6 +71,10 @@ public class TelegramTests : IDisposable
     [Fact]
     public void OnlyTelegramsWithTheHeaderAndTheChecksumAreTaken()
     {
+        byte[] split = Telegram((12, 80));
+        Assert.Equal(0, split[31]);
+        unit.Write(split, 0, 31);
+        Assert.Null(Exchange(new byte[0]));
         byte[] wrongHeader = Telegram((12, 80));
         wrongHeader[2] = 60;
         wrongHeader[31]--;
