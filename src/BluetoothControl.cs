@@ -95,9 +95,9 @@ public class BluetoothControl
         catch
         {
             connectionAttempts++;
+            sock.Close();
             if (connectionAttempts >= 5)
             {
-                sock.Close();
                 AlertDialog.Builder builder = new AlertDialog.Builder(MainActivity.Instance);
                 builder.SetMessage("Nepodařilo se navázat připojení.");
                 builder.SetPositiveButton("Ok", MainActivity.Instance.OkAction);
@@ -106,7 +106,6 @@ public class BluetoothControl
             }
             else
             {
-                sock.Close();
                 loading.Text += "\nNepodařilo se připojit k zařízení. Navazuji nové spojení...";
                 return;
             }
