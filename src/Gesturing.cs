@@ -28,7 +28,7 @@ public class Gesturing
 
 	public const byte delay = 5;
 	private int lastNum;
-	private bool nope;
+	private bool pinchOutside;
 
 	public int DrevX = -1;
 	public int DrevY = -1;
@@ -58,7 +58,7 @@ public class Gesturing
 		P2[1] = 0;
 		xS = 0;
 		yS = 0;
-		nope = false;
+		pinchOutside = false;
 	}
 
 	public bool once;
@@ -100,12 +100,12 @@ public class Gesturing
 			iv.GetLocationOnScreen(ivCoord);
 			xS = (int)((p1[0] + p2[0]) / 2f);
 			yS = (int)((p1[1] + p2[1]) / 2f);
-			// A pinch whose midpoint lies outside the view sets nope, which blocks ModifyImage
-			// until the next Init.
+			// A pinch whose midpoint lies outside the view sets pinchOutside, which blocks
+			// ModifyImage until the next Init.
 			if (xS < ivCoord[0] || xS > ivCoord[0] + iv.Width ||
 				yS < ivCoord[1] || yS > ivCoord[1] + iv.Height)
 			{
-				nope = true;
+				pinchOutside = true;
 				return;
 			}
 			xS -= ivCoord[0];
@@ -145,7 +145,7 @@ public class Gesturing
 		// in.
 		lenP1P2 = lenP1P2x + lenP1P2y; lenX += lenY;
 
-		if (nope == false) ModifyImage(ref iv, (int)(lenX), (int)(lenP1P2));
+		if (pinchOutside == false) ModifyImage(ref iv, (int)(lenX), (int)(lenP1P2));
 
 		// Stored only after a zoom step, so the next step is measured from here.
 		P1[0] = p1[0]; P1[1] = p1[1]; P2[0] = p2[0]; P2[1] = p2[1];

@@ -40,18 +40,18 @@ public class Par_Info
         // otherwise just visibility and names are refreshed.
         if (Bridge.Msg[28] == set.Last_SW1 && Bridge.Msg[29] == set.Last_SW2)
 		{
-			for (int xd = 0; xd < PARS; xd++)
+			for (int i = 0; i < PARS; i++)
 			{
-				if (!set.which[xd])
+				if (!set.which[i])
 				{
-					Par[xd].Visibility = Android.Views.ViewStates.Gone;
-					Txt[xd].Visibility = Android.Views.ViewStates.Gone;
+					Par[i].Visibility = Android.Views.ViewStates.Gone;
+					Txt[i].Visibility = Android.Views.ViewStates.Gone;
 				}
 				else
 				{
-					Par[xd].Visibility = Android.Views.ViewStates.Visible;
-					Txt[xd].Visibility = Android.Views.ViewStates.Visible;
-					Txt[xd].Text = set.SPARS[xd].Name;
+					Par[i].Visibility = Android.Views.ViewStates.Visible;
+					Txt[i].Visibility = Android.Views.ViewStates.Visible;
+					Txt[i].Text = set.SPARS[i].Name;
 				}
 			}
 			return;
@@ -59,22 +59,22 @@ public class Par_Info
 		set.Last_SW1 = Bridge.Msg[28];
 		set.Last_SW2 = Bridge.Msg[29];
 
-		FReader fString = new FReader();
+		FReader freader = new FReader();
 
-		fString.GetInfos(stream, Bridge.Msg[29], Bridge.Msg[28], ref set);
+		freader.GetInfos(stream, Bridge.Msg[29], Bridge.Msg[28], ref set);
 		
-		for (int xd = 0; xd < PARS; xd++)
+		for (int i = 0; i < PARS; i++)
 		{
-			if (!set.which[xd])
+			if (!set.which[i])
 			{
-				Par[xd].Visibility = Android.Views.ViewStates.Gone;
-				Txt[xd].Visibility = Android.Views.ViewStates.Gone;
+				Par[i].Visibility = Android.Views.ViewStates.Gone;
+				Txt[i].Visibility = Android.Views.ViewStates.Gone;
 			}
 			else
 			{
-				Par[xd].Visibility = Android.Views.ViewStates.Visible;
-				Txt[xd].Visibility = Android.Views.ViewStates.Visible;
-				Txt[xd].Text = set.SPARS[xd].Name;
+				Par[i].Visibility = Android.Views.ViewStates.Visible;
+				Txt[i].Visibility = Android.Views.ViewStates.Visible;
+				Txt[i].Text = set.SPARS[i].Name;
 			}
 		}
 	}

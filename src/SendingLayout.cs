@@ -46,40 +46,40 @@ public class SendingLayout : Activity
     private void Inicialize(int NUM, bool[] which, short[] Min, short[] Max)
     {
         ammo = NUM;
-        for (int xd = 0; xd < NUM; xd++)
+        for (int i = 0; i < NUM; i++)
         {
-            if (which[xd])
+            if (which[i])
             {
-                MIN[xd].Visibility = ViewStates.Visible;
-                VAL[xd].Visibility = ViewStates.Visible;
-                MAX[xd].Visibility = ViewStates.Visible;
-                MIN[xd].Gravity = GravityFlags.Left;
-                VAL[xd].Gravity = GravityFlags.Center;
-                MAX[xd].Gravity = GravityFlags.Right;
-                VAL[xd].Focusable = true;
-                VAL[xd].Enabled = true;
-                VAL[xd].Clickable = true;
-                VAL[xd].SetCursorVisible(true);
-                VAL[xd].FocusableInTouchMode = true;
+                MIN[i].Visibility = ViewStates.Visible;
+                VAL[i].Visibility = ViewStates.Visible;
+                MAX[i].Visibility = ViewStates.Visible;
+                MIN[i].Gravity = GravityFlags.Left;
+                VAL[i].Gravity = GravityFlags.Center;
+                MAX[i].Gravity = GravityFlags.Right;
+                VAL[i].Focusable = true;
+                VAL[i].Enabled = true;
+                VAL[i].Clickable = true;
+                VAL[i].SetCursorVisible(true);
+                VAL[i].FocusableInTouchMode = true;
 
-                VAL[xd].InputType = Android.Text.InputTypes.ClassNumber;
+                VAL[i].InputType = Android.Text.InputTypes.ClassNumber;
 
-                MIN[xd].Text = Min[xd].ToString();
-                MAX[xd].Text = Max[xd].ToString();
+                MIN[i].Text = Min[i].ToString();
+                MAX[i].Text = Max[i].ToString();
             }
             else
             {
-                MIN[xd].Visibility = ViewStates.Gone;
-                VAL[xd].Visibility = ViewStates.Gone;
-                MAX[xd].Visibility = ViewStates.Gone;
+                MIN[i].Visibility = ViewStates.Gone;
+                VAL[i].Visibility = ViewStates.Gone;
+                MAX[i].Visibility = ViewStates.Gone;
             }
         }
         // Rows from NUM up to ROWS are hidden; NUM above ROWS would overrun the arrays.
-        for (int xd = 0; NUM + xd < ROWS; xd++)
+        for (int i = 0; NUM + i < ROWS; i++)
         {
-            MIN[NUM + xd].Visibility = ViewStates.Gone;
-            VAL[NUM + xd].Visibility = ViewStates.Gone;
-            MAX[NUM + xd].Visibility = ViewStates.Gone;
+            MIN[NUM + i].Visibility = ViewStates.Gone;
+            VAL[NUM + i].Visibility = ViewStates.Gone;
+            MAX[NUM + i].Visibility = ViewStates.Gone;
         }
     }
 
@@ -91,65 +91,65 @@ public class SendingLayout : Activity
         {
             Inicialize(ctrl.writable, NUM, which, Min, Max);
             last = ctrl.writable;
-            for (int xd = 0; xd < NUM; xd++)
+            for (int i = 0; i < NUM; i++)
             {
-                if (VAL[xd].IsFocused || vals[xd].IsFocused)
+                if (VAL[i].IsFocused || vals[i].IsFocused)
                 {
-                    VAL[xd].Focusable = false; VAL[xd].Focusable = true;
-                    vals[xd].Focusable = false; vals[xd].Focusable = true;
+                    VAL[i].Focusable = false; VAL[i].Focusable = true;
+                    vals[i].Focusable = false; vals[i].Focusable = true;
                 }
             }
         }
         if (last == true)
         {
-            for (int xd = 0; xd < NUM; xd++)
+            for (int i = 0; i < NUM; i++)
             {
-                VAL[xd].FocusableInTouchMode = true;
-                vals[xd].Focusable = true; vals[xd].FocusableInTouchMode = true;
-                VAL[xd].Focusable = true;
+                VAL[i].FocusableInTouchMode = true;
+                vals[i].Focusable = true; vals[i].FocusableInTouchMode = true;
+                VAL[i].Focusable = true;
 
-                if (VAL[xd].IsFocused)
+                if (VAL[i].IsFocused)
                 {
-                    vals[xd].RequestFocusFromTouch();
+                    vals[i].RequestFocusFromTouch();
                 }
 
                 // The focused field of each pair wins; otherwise VAL takes the value from vals.
-                if (vals[xd].Text != VAL[xd].Text)
+                if (vals[i].Text != VAL[i].Text)
                 {
-                    if (VAL[xd].IsFocused)
+                    if (VAL[i].IsFocused)
                     {
-                        vals[xd].Text = VAL[xd].Text;
+                        vals[i].Text = VAL[i].Text;
                     }
                     else
                     {
-                        VAL[xd].Text = vals[xd].Text;
+                        VAL[i].Text = vals[i].Text;
                     }
                 }
                 // Validate only once neither field has focus, so typing is not interrupted. Text
                 // that does not parse becomes Min, and values are clamped to Min..Max.
-                if (!VAL[xd].IsFocused && !vals[xd].IsFocused)
+                if (!VAL[i].IsFocused && !vals[i].IsFocused)
                 {
                     short value;
                     try
                     {
-                        value = System.Convert.ToInt16(VAL[xd].Text);
+                        value = System.Convert.ToInt16(VAL[i].Text);
                     }
                     catch
                     {
-                        VAL[xd].Text = MIN[xd].Text;
-                        value = Min[xd];
+                        VAL[i].Text = MIN[i].Text;
+                        value = Min[i];
                     }
-                    if (value < Min[xd])
+                    if (value < Min[i])
                     {
-                        value = (Min[xd]);
-                        VAL[xd].Text = value.ToString();
-                        vals[xd].Text = value.ToString();
+                        value = (Min[i]);
+                        VAL[i].Text = value.ToString();
+                        vals[i].Text = value.ToString();
                     }
-                    if (value > Max[xd])
+                    if (value > Max[i])
                     {
-                        value = (Max[xd]);
-                        VAL[xd].Text = value.ToString();
-                        vals[xd].Text = value.ToString();
+                        value = (Max[i]);
+                        VAL[i].Text = value.ToString();
+                        vals[i].Text = value.ToString();
                     }
                 }
             }

@@ -36,8 +36,8 @@ namespace VelriTia
         /// Two touch points, each stored as {x, y}. Slot 0 is the first pointer and slot 1 the last
         /// one, which is used for pinch zoom.
         /// </summary>
-        private readonly float[][] YX = new float[2][];
-        private Timer timaro;
+        private readonly float[][] points = new float[2][];
+        private Timer timer;
         private short time;
         int count = 1;
         private byte Count;
@@ -87,8 +87,8 @@ namespace VelriTia
                 return;
             }
             gest = new Gesturing();
-            YX[0] = new float[2];
-            YX[1] = new float[2];
+            points[0] = new float[2];
+            points[1] = new float[2];
             gest.resourc = Resources;
 
             bsc = new Bscs();
@@ -155,7 +155,7 @@ namespace VelriTia
             Info.Txt = new TextView[15];
             image.par = new TextView[2];
             IntentFilter filter = new IntentFilter();
-            MyTestReceiver mReceiver = new MyTestReceiver();
+            DeviceReceiver mReceiver = new DeviceReceiver();
             filter.AddAction(BluetoothDevice.ActionUuid);
             filter.AddAction(BluetoothAdapter.ActionDiscoveryStarted);
             filter.AddAction(BluetoothAdapter.ActionDiscoveryFinished);
@@ -165,7 +165,7 @@ namespace VelriTia
             TimerCallback callback = new TimerCallback(Loop);
             // Runs Loop every 50 ms on a pool thread, starting at once. The tick lengths used
             // elsewhere are in units of 50 ms: Delay 5 is 250 ms, and DoubleClick 10 is 500 ms.
-            timaro = new Timer(callback,null, 0, 50);
+            timer = new Timer(callback,null, 0, 50);
         }
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
@@ -910,13 +910,13 @@ namespace VelriTia
             }
             // May change layout through ref, for example when a swipe switches the screen.
             gest.MoveLayout(image.image, (int)e.GetX(0), (int)e.GetY(0), e.PointerCount, ref layout);
-            YX[0][0] = e.GetX(0);
-            YX[0][1] = e.GetY(0);
-            YX[1][0] = e.GetX(e.PointerCount - 1);
-            YX[1][1] = e.GetY(e.PointerCount - 1);
+            points[0][0] = e.GetX(0);
+            points[0][1] = e.GetY(0);
+            points[1][0] = e.GetX(e.PointerCount - 1);
+            points[1][1] = e.GetY(e.PointerCount - 1);
             if (layout == 192)
             {
-                gest.Zooming(YX[0], YX[1], e.PointerCount, ref image.image);
+                gest.Zooming(points[0], points[1], e.PointerCount, ref image.image);
             }
             if (layout == 192)
             {

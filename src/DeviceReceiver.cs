@@ -1,7 +1,7 @@
 using Android.Bluetooth;
 using Android.Content;
 
-public class MyTestReceiver : BroadcastReceiver
+public class DeviceReceiver : BroadcastReceiver
 {
 	public override void OnReceive(Context context, Intent intent)
 	{
