@@ -115,7 +115,6 @@ public class BluetoothControl
         Bridge.time_elapse = 0;
         Bridge.Letter = new byte[32]; Bridge.Letter[6] = 0;
         Bridge.Msg = new byte[32];
-        msg = new byte[32];
         phase = 3;
     }
 

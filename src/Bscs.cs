@@ -32,7 +32,7 @@ public class Bscs
     public byte Timer(ref BluetoothControl control)
     {
         // time counts ticks at PARTS per second, so 45 ticks shows as 2.
-        timer.Text = ((short)(control.time / PARTS)).ToString();
+        timer.Text = (control.time / PARTS).ToString();
         // Once past 100 ticks (5 s), Listen is called once per whole second.
         if (control.time > 100 && control.time % PARTS == 0)
         {
@@ -217,7 +217,7 @@ public class CONDITION
                 // cell 30 or 22.
                 if (value < 32)
                 {
-                    happen.Happen(ref par, ref tv, Bridge.Msg[(byte)value] == value2, ref txt);
+                    happen.Happen(ref par, ref tv, Bridge.Msg[value] == value2, ref txt);
                 }
                 else
                 {
@@ -790,9 +790,7 @@ class FReader
                     // Byte codes 32-39 map to cell 30 and 40-47 to cell 22, with the bit number
                     // taken as code % 8. Example: 41 gives (41-32)/8 = 1, so the index is 30 - 30
                     // + 22 = 22, and the bit is 41 % 8 = 1.
-                    par.index.index =
-                        (byte)(30 - (((byte)((whichbyte - 32) / 8)) * 30) + ((byte)(((whichbyte - 32) / 8)) * 22))
-                        ;
+                    par.index.index = (byte)(30 - (whichbyte - 32) / 8 * 30 + (whichbyte - 32) / 8 * 22);
                     par.index.flag = (byte)(whichbyte % 8);
                 }
                 // After "byte: PRIZN" or "byte: PRIZN3", the next word gives the bit, either a
@@ -1084,7 +1082,7 @@ class FReader
                         // '1' adds a wrong value. The byte wraps after eight digits: "100000000"
                         // gives 0.
                         ret *= 2;
-                        ret += (byte)(word.ToCharArray()[cnt] - 48);
+                        ret += (byte)(word[cnt] - 48);
                     }
                     return ret;
                 }
@@ -1098,15 +1096,15 @@ class FReader
                     for (cnt = 1; word.Length - cnt >= 0; cnt++)
                     {
                         ret *= 16;
-                        if ((byte)(word.ToCharArray()[cnt - 1] - 48) < 10
-                            && (byte)(word.ToCharArray()[cnt - 1] - 48) >= 0)
+                        if ((byte)(word[cnt - 1] - 48) < 10
+                            && (byte)(word[cnt - 1] - 48) >= 0)
                         {
-                            ret += (byte)(word.ToCharArray()[cnt - 1] - 48);
+                            ret += (byte)(word[cnt - 1] - 48);
                         }
-                        else if ((byte)(word.ToCharArray()[cnt - 1] - 97) < 6
-                            && (byte)(word.ToCharArray()[cnt - 1] - 97) >= 0)
+                        else if ((byte)(word[cnt - 1] - 97) < 6
+                            && (byte)(word[cnt - 1] - 97) >= 0)
                         {
-                            ret += (byte)(10 + (word.ToCharArray()[cnt - 1] - 97));
+                            ret += (byte)(10 + (word[cnt - 1] - 97));
                         }
                     }
                     return ret;

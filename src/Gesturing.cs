@@ -96,20 +96,18 @@ public class Gesturing
 		{
 			P1[0] = p1[0]; P1[1] = p1[1]; P2[0] = p2[0]; P2[1] = p2[1];
 
-			int[] ivCoord = new int[2];
-			iv.GetLocationOnScreen(ivCoord);
 			xS = (int)((p1[0] + p2[0]) / 2f);
 			yS = (int)((p1[1] + p2[1]) / 2f);
 			// A pinch whose midpoint lies outside the view sets pinchOutside, which blocks
 			// ModifyImage until the next Init.
-			if (xS < ivCoord[0] || xS > ivCoord[0] + iv.Width ||
-				yS < ivCoord[1] || yS > ivCoord[1] + iv.Height)
+			if (xS < IvCoord[0] || xS > IvCoord[0] + iv.Width ||
+				yS < IvCoord[1] || yS > IvCoord[1] + iv.Height)
 			{
 				pinchOutside = true;
 				return;
 			}
-			xS -= ivCoord[0];
-			yS -= ivCoord[1];
+			xS -= IvCoord[0];
+			yS -= IvCoord[1];
 
 			// When already zoomed, the view-relative centre is mapped into the visible rect first,
 			// so the new zoom centres on what is under the fingers.
@@ -276,7 +274,6 @@ public class Gesturing
 			rect.Left = 0; rect.Top = 0; rect.Right = Source.Width; rect.Bottom = Source.Height;
 		}
 
-		Bitmap bMp;
 		#region zoom
 
 		int lenX = Source.Width;
@@ -320,8 +317,7 @@ public class Gesturing
 		c.DrawBitmap(Source, rect, iDim, p);
 		// The view's current drawable is disposed before bmp is set again.
 		iv.Drawable.Dispose();
-		bMp = bmp;
-		iv.SetImageBitmap(bMp);
+		iv.SetImageBitmap(bmp);
 		p.Dispose(); c.Dispose();
 		#endregion
 
@@ -396,11 +392,9 @@ public class Gesturing
 	{
 		Paint p = new Paint();
 		Canvas c = new Canvas(bmp);
-		Bitmap bMp;
 		Rect iDim = new Rect(0, 0, bmp.Width, bmp.Height);
 		c.DrawBitmap(Source, rect, iDim, p);
-		bMp = bmp;
-		iv.SetImageBitmap(bMp);
+		iv.SetImageBitmap(bmp);
 		p.Dispose(); c.Dispose();
 	}
 

@@ -358,7 +358,7 @@ namespace VelriTia
                         once = false;
                         return;
                     }
-                    if ((exc < 14))
+                    if (exc < 14)
                     {
                         Count = 0;
                     }
@@ -956,11 +956,11 @@ namespace VelriTia
             // Writes votes in binary, highest bit first: 5 becomes "101".
             while (maxpow > 0)
             {
-                Value += ((char)((votes / maxpow) % 2 + (int)(char)'0'));
+                Value += (char)(votes / maxpow % 2 + '0');
                 maxpow /= 2;
             }
             // Pads on the left to at least four digits: "101" becomes "0101".
-            for (int i = 0; i + Value.ToString().Length < 4; i++)
+            for (int i = 0; i + Value.Length < 4; i++)
             {
                 svotes += "0";
             }
@@ -970,7 +970,7 @@ namespace VelriTia
             // For values above 15, only the four leading characters are kept.
             for (int i = 0; i < 4; i++)
             {
-                Value += (char)(svotes[3 - i]);
+                Value += svotes[3 - i];
             }
             svotes = Value;
 
