@@ -122,14 +122,14 @@ public class BluetoothControl
     {
         // Reaches phase 4 only after a valid telegram has come in, count has been raised and Count
         // has reached 60 ticks.
-        if (Bridge.Msg[0] == 238 && count > 0 && (Count / 20) >= 3)
+        if (Bridge.Msg[0] == 238 && count > 0 && (Count / Bscs.PARTS) >= 3)
         {
             phase = 4;
             return 32;
         }
 
         // A new 32-byte read starts every 20 ticks.
-        if (Bridge.time_elapse >= 20)
+        if (Bridge.time_elapse >= Bscs.PARTS)
         {
             Listen();
             Bridge.time_elapse = 0;
@@ -262,7 +262,7 @@ public class BluetoothControl
         // echoed, so nothing changes. Bit 0 does the same for service parameters.
         if (Flag(Bridge.Send[6], 1))
         {
-            for (byte i = 0; i < 6; i++)
+            for (byte i = 0; i < Par_User.PARS; i++)
             {
                 if (Bridge.User_pars[i])
                 {
@@ -272,7 +272,7 @@ public class BluetoothControl
         }
         else
         {
-            for (byte i = 0; i < 6; i++)
+            for (byte i = 0; i < Par_User.PARS; i++)
             {
                 if (Bridge.User_pars[i])
                 {
@@ -284,7 +284,7 @@ public class BluetoothControl
 
         if (Flag(Bridge.Send[6], 0))
         {
-            for (byte i = 0; i < 6; i++)
+            for (byte i = 0; i < Par_Serv.PARS; i++)
             {
                 if (Bridge.Serv_pars[i])
                 {
@@ -294,7 +294,7 @@ public class BluetoothControl
         }
         else
         {
-            for (byte i = 0; i < 6; i++)
+            for (byte i = 0; i < Par_Serv.PARS; i++)
             {
                 if (Bridge.Serv_pars[i])
                 {

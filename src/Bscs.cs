@@ -413,8 +413,8 @@ public class SPARS
         MAX = 0;
         minus = 32;
         type = 0;
-        // Loops to 10, which equals MaxConds. Name is not reset here.
-        for (int i = 0; i < 10; i++)
+        // Name is not reset here.
+        for (int i = 0; i < MaxConds; i++)
         {
             cond[i].Nullify();
         }
@@ -439,12 +439,12 @@ public class User_Settings
     public int Par_count = 4;
 
     //Параметры
-    public SPARS[] SPARS = new SPARS[6];
+    public SPARS[] SPARS = new SPARS[Par_User.PARS];
     /// <summary>
     /// which[i] marks slots filled by the current section. Nullify clears it together with
     /// Bridge.User_pars.
     /// </summary>
-    public bool[] which = new bool[6];
+    public bool[] which = new bool[Par_User.PARS];
     public int Last_SW1;
     public int Last_SW2;
     //Обнуление данных
@@ -452,7 +452,7 @@ public class User_Settings
     {
         Par_count = 0;
         BoolNullify();
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < Par_User.PARS; i++)
         {
             SPARS[i].Nullify();
         }
@@ -460,7 +460,7 @@ public class User_Settings
     //Обнуление данных
     void BoolNullify()
     {
-        for (int j = 0; j < 6; j++)
+        for (int j = 0; j < Par_User.PARS; j++)
         {
             which[j] = false;
             Bridge.User_pars[j] = false;
@@ -471,7 +471,7 @@ public class User_Settings
     {
         // Build must run before Nullify or any parse, since those touch the nested objects in
         // place.
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < Par_User.PARS; i++)
         {
             SPARS[i] = new SPARS();
             SPARS[i].Build();
@@ -486,11 +486,11 @@ public class Serv_Settings
     public int Par_count = 4;
 
     //Параметры
-    public SPARS[] SPARS = new SPARS[6];
+    public SPARS[] SPARS = new SPARS[Par_Serv.PARS];
     /// <summary>
     /// which[i] mirrors Bridge.Serv_pars and is cleared with it.
     /// </summary>
-    public bool[] which = new bool[6];
+    public bool[] which = new bool[Par_Serv.PARS];
     public int Last_SW1;
     public int Last_SW2;
     //Обнуление данных
@@ -498,7 +498,7 @@ public class Serv_Settings
     {
         Par_count = 0;
         BoolNullify();
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < Par_Serv.PARS; i++)
         {
             SPARS[i].Nullify();
         }
@@ -506,7 +506,7 @@ public class Serv_Settings
     //Обнуление данных
     void BoolNullify()
     {
-        for (int j = 0; j < 6; j++)
+        for (int j = 0; j < Par_Serv.PARS; j++)
         {
             which[j] = false;
             Bridge.Serv_pars[j] = false;
@@ -515,7 +515,7 @@ public class Serv_Settings
     //Построение экрана
     public void Build()
     {
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < Par_Serv.PARS; i++)
         {
             SPARS[i] = new SPARS();
             SPARS[i].Build();
@@ -530,8 +530,8 @@ public class Info_Settings
     public int Par_count;
 
     //Параметры
-    public SPARS[] SPARS = new SPARS[15];
-    public bool[] which = new bool[15];
+    public SPARS[] SPARS = new SPARS[Par_Info.PARS];
+    public bool[] which = new bool[Par_Info.PARS];
     public int Last_SW1;
 
     public int Last_SW2;
@@ -540,7 +540,7 @@ public class Info_Settings
     {
         Par_count = 0;
         BoolNullify();
-        for (int i = 0; i < 15; i++)
+        for (int i = 0; i < Par_Info.PARS; i++)
         {
             SPARS[i].Nullify();
         }
@@ -548,7 +548,7 @@ public class Info_Settings
     //Обнуление данных
     void BoolNullify()
     {
-        for (int j = 0; j < 15; j++)
+        for (int j = 0; j < Par_Info.PARS; j++)
         {
             which[j] = false;
         }
@@ -556,7 +556,7 @@ public class Info_Settings
     //Построение экрана
     public void Build()
     {
-        for (int i = 0; i < 15; i++)
+        for (int i = 0; i < Par_Info.PARS; i++)
         {
             SPARS[i] = new SPARS();
             SPARS[i].Build();

@@ -429,7 +429,7 @@ public class Gesturing
 			{
 				if (rect.Left == 0 && rect.Right == Source.Width)
 				{
-					diffw = Source.Width / 4f; diffh = Source.Height / 4f;
+					diffw = Source.Width / Img_partial; diffh = Source.Height / Img_partial;
 					xS = x; yS = y;
 					xS -= coord[0];
 					yS -= coord[1];

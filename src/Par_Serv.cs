@@ -35,8 +35,8 @@ public class Par_Serv
 		if (Bridge.TLGM_serv == 3)
         {
 			TLGM.Text = "získání..";
-			// The "getting" status clears itself once time/20 reaches 2, so from time 40 upward.
-			if (time / 20 >= 2) Bridge.TLGM_serv = 0;
+			// The "getting" status clears itself once time/PARTS reaches 2, so from time 40 upward.
+			if (time / Bscs.PARTS >= 2) Bridge.TLGM_serv = 0;
         }
 
 
@@ -111,7 +111,7 @@ public class Par_Serv
 	public string CatchCond(ref TextView txtview, string saved_value,int which)
     {
 		string x = saved_value;
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < SPARS.MaxConds; i++)
         {
 			if(set.SPARS[which].cond[i].happen.str==txtview.Text)
             {

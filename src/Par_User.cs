@@ -35,8 +35,8 @@ public class Par_User
 		if (Bridge.TLGM_user == 3)
 		{
 			TLGM.Text = "načtení..";
-			// The "loading" status clears once time/20 reaches 2.
-			if (time / 20 >= 2) Bridge.TLGM_user = 0;
+			// The "loading" status clears once time/PARTS reaches 2.
+			if (time / Bscs.PARTS >= 2) Bridge.TLGM_user = 0;
 		}
 
 

@@ -71,7 +71,7 @@ namespace VelriTia
 
             // Delay counts up to 5 timer ticks after a write press. Starting at 5 means no delay
             // is pending.
-            Bridge.Delay = 5;
+            Bridge.Delay = Gesturing.delay;
             Bridge.Send = new byte[32];
             Bridge.once = false;
 
@@ -113,18 +113,18 @@ namespace VelriTia
             image.set = new Image_Settings();
             image.set.Build();
 
-            Pars.fcs = new bool[6];
-            Serv.fcs = new bool[6];
-            Bridge.User_pars = new bool[6];
-            Bridge.Serv_pars = new bool[6];
-            Bridge.Ind_User = new byte[6];
-            Bridge.Ind_Serv = new byte[6];
-            Pars.save_value = new string[6];
-            Serv.save_value = new string[6];
-            Pars.MIN = new short[6];
-            Pars.MAX = new short[6];
-            Serv.MIN = new short[6];
-            Serv.MAX = new short[6];
+            Pars.fcs = new bool[Par_User.PARS];
+            Serv.fcs = new bool[Par_Serv.PARS];
+            Bridge.User_pars = new bool[Par_User.PARS];
+            Bridge.Serv_pars = new bool[Par_Serv.PARS];
+            Bridge.Ind_User = new byte[Par_User.PARS];
+            Bridge.Ind_Serv = new byte[Par_Serv.PARS];
+            Pars.save_value = new string[Par_User.PARS];
+            Serv.save_value = new string[Par_Serv.PARS];
+            Pars.MIN = new short[Par_User.PARS];
+            Pars.MAX = new short[Par_User.PARS];
+            Serv.MIN = new short[Par_Serv.PARS];
+            Serv.MAX = new short[Par_Serv.PARS];
 
 
             Bridge.User = Assets.Open("User.txt");
@@ -133,7 +133,7 @@ namespace VelriTia
             Bridge.Image = Assets.Open("Image.txt");
             // DoubleClick counts ticks since the last tap. Ten means no tap is pending, so the
             // first tap cannot count as a double click.
-            Bridge.DoubleClick = 10;
+            Bridge.DoubleClick = Gesturing.DBC_delay;
             layout = 0;
             Serv.rewritten = false;
             Pars.rewritten = false;
@@ -146,13 +146,13 @@ namespace VelriTia
             control.writable = false;
             control.phase = 0;
             control.loading = FindViewById<TextView>(Resource.Id.TrueControl);
-            bsc.tab = new Button[4];
-            Pars.Par = new TextView[6];
-            Pars.Txt = new TextView[6];
-            Serv.Par = new TextView[6];
-            Serv.Txt = new TextView[6];
-            Info.Par = new TextView[15];
-            Info.Txt = new TextView[15];
+            bsc.tab = new Button[Bscs.TABS];
+            Pars.Par = new TextView[Par_User.PARS];
+            Pars.Txt = new TextView[Par_User.PARS];
+            Serv.Par = new TextView[Par_Serv.PARS];
+            Serv.Txt = new TextView[Par_Serv.PARS];
+            Info.Par = new TextView[Par_Info.PARS];
+            Info.Txt = new TextView[Par_Info.PARS];
             image.par = new TextView[2];
             IntentFilter filter = new IntentFilter();
             DeviceReceiver mReceiver = new DeviceReceiver();
@@ -227,7 +227,7 @@ namespace VelriTia
         private void Loop(object state)
         {
             Bridge.Layout = layout;
-            if (Bridge.DoubleClick < 10)
+            if (Bridge.DoubleClick < Gesturing.DBC_delay)
             {
                 Bridge.DoubleClick++;
             }
@@ -237,7 +237,7 @@ namespace VelriTia
                 gest.DrevX = -1;
                 gest.DrevY = -1;
             }
-            if (Bridge.Delay< 5)
+            if (Bridge.Delay < Gesturing.delay)
             {
                 Bridge.Delay++;
             }
@@ -349,7 +349,7 @@ namespace VelriTia
 
                     // Integer division: any time of 720 or more (720 / 20 = 36) sends the app back
                     // to the connection screen.
-                    if (control.time / 20 > 35)
+                    if (control.time / Bscs.PARTS > 35)
                     {
                         Restart();
                     }
@@ -440,7 +440,7 @@ namespace VelriTia
                 Bridge.Delay = 0;
                 if (!control.writable)
                 {
-                    for (int i = 0; i < 6; i++)
+                    for (int i = 0; i < Par_User.PARS; i++)
                     {
                         // Only the parameters flagged in which become editable.
                         if (Pars.set.which[i])
@@ -459,7 +459,7 @@ namespace VelriTia
                 }
                 else
                 {
-                    for (int i = 0; i < 6; i++)
+                    for (int i = 0; i < Par_User.PARS; i++)
                     {
                         if (Pars.set.which[i])
                         {
@@ -476,7 +476,7 @@ namespace VelriTia
             };
         // Any field that does not parse as a 16-bit number goes back to its last saved text.
         Pars.Send.Click += delegate {
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < Par_User.PARS; i++)
                 {
                     try
                     {
@@ -492,7 +492,7 @@ namespace VelriTia
                 {
                     return;
                 }
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < Par_User.PARS; i++)
                 {
                     Pars.Par[i].Focusable = false;
                 }
@@ -505,7 +505,7 @@ namespace VelriTia
                 {
                     Bridge.Letter[6] += 2;
                 }
-                for (byte i = 0; i < 6; i++)
+                for (byte i = 0; i < Par_User.PARS; i++)
                 {
                     if (Pars.set.which[i])
                     {
@@ -544,7 +544,7 @@ namespace VelriTia
                 Pars.ChangePars();
                 HideKeyboard();
             };
-            Pars_Init(6, Pars.set.which, Pars.MIN, Pars.MAX);
+            Pars_Init(Par_User.PARS, Pars.set.which, Pars.MIN, Pars.MAX);
             layout = 3;
         }
         /// <summary>
@@ -589,7 +589,7 @@ namespace VelriTia
                 if (!control.writable)
                 {
                     // On this screen all six fields become editable, whatever which says.
-                    for (int i = 0; i < 6; i++)
+                    for (int i = 0; i < Par_Serv.PARS; i++)
                     {
                         Serv.Par[i].Focusable = true;
                         Serv.Par[i].Enabled = true;
@@ -604,7 +604,7 @@ namespace VelriTia
                 }
                 else
                 {
-                    for (int i = 0; i < 6; i++)
+                    for (int i = 0; i < Par_Serv.PARS; i++)
                     {
                         Serv.Par[i].Focusable = false;
                     }
@@ -616,7 +616,7 @@ namespace VelriTia
                 }
             };
             Serv.Send.Click += delegate {
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < Par_Serv.PARS; i++)
                 {
                     try
                     {
@@ -632,14 +632,14 @@ namespace VelriTia
                 {
                     return;
                 }
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < Par_Serv.PARS; i++)
                 {
                     Serv.Par[i].Focusable = false;
                 }
                 control.writable = false;
                 Serv.Send.Visibility = ViewStates.Gone;
                 Serv.Write.Text = "změnit";
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < Par_Serv.PARS; i++)
                 {
                     if (Serv.set.which[i])
                     {
@@ -678,7 +678,7 @@ namespace VelriTia
                 Serv.ChangePars();
                 HideKeyboard();
             };
-            Serv_Init(6, Serv.set.which, Serv.MIN, Serv.MAX);
+            Serv_Init(Par_Serv.PARS, Serv.set.which, Serv.MIN, Serv.MAX);
             layout = 12;
         }
 
@@ -997,7 +997,7 @@ namespace VelriTia
         {
             Pars.Sending.last = false;
             Pars.Sending.layout = FindViewById<LinearLayout>(Resource.Id.SendLayout);
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < SendingLayout.ROWS; i++)
             {
                 // The ids are indexed as base + i, so these ids must be consecutive in the
                 // generated resources.
@@ -1011,7 +1011,7 @@ namespace VelriTia
         {
             Serv.Sending.last = false;
             Serv.Sending.layout = FindViewById<LinearLayout>(Resource.Id.SendLayout);
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < SendingLayout.ROWS; i++)
             {
                 Serv.Sending.MIN[i] = FindViewById<TextView>(Resource.Id.RightPar1 + i);
                 Serv.Sending.VAL[i] = FindViewById<TextView>(Resource.Id.txt1 + i);
