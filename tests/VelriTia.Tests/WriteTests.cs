@@ -40,6 +40,8 @@ public class WriteTests
         Type(app, "MixedSignal", "25");
         Type(app, "InvertSignal", "7");
         TouchAside(app);
+        // Just after a telegram, so that none comes before the first status shows.
+        app.WaitFor("Time TextView \"1\"", 10);
         Assert.Null(app.Tap("button1"));
         app.WaitFor("prompt TextView \"ukládání..\"", 1);
         app.WaitFor("prompt TextView \"aktualizace..\"", 10);
@@ -112,6 +114,7 @@ public class WriteTests
         Type(app, "Month", "x");
         TouchAside(app);
         app.WaitFor("Month EditText \"7\"", 1);
+        app.WaitFor("Time TextView \"1\"", 10);
         Assert.Null(app.Tap("button1"));
         app.WaitFor("prompt TextView \"ukládání..\"", 1);
         Assert.Null(app.Tap("button4"));
