@@ -29,8 +29,6 @@ public class BluetoothControl
     public bool Pars;
     public bool Serv;
 
-    private byte[] msg;
-
     private byte connectionAttempts = 0;
 
     public byte Loading(Context context)
@@ -152,9 +150,9 @@ public class BluetoothControl
         if (sock == null) return;
         AsyncCallback callback = new AsyncCallback(Receive);
 
-        msg = Enumerable.Repeat<byte>(0, 32).ToArray();
+        byte[] msg = Enumerable.Repeat<byte>(0, 32).ToArray();
 
-        // The buffer goes with the read, as a later Listen replaces the field.
+        // Each read has its own buffer, which goes with it to Receive.
         sock.InputStream.BeginRead(msg, 0, 32, callback, msg);
     }
 
